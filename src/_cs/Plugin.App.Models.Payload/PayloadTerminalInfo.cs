@@ -1,0 +1,21 @@
+using System;
+using Newtonsoft.Json;
+
+namespace Plugin.App.Models.Payload;
+
+/// <summary>
+/// Информация о терминале
+/// </summary>
+public class PayloadTerminalInfo
+{
+    /// <summary>
+    /// Уникальный идентификатор терминала
+    /// </summary>
+    /// <example>550e8400-e29b-41d4-a716-446655440000</example>
+    [JsonProperty("id")] public Guid Id { get; set; }
+
+    /// <summary>
+    /// Название терминала
+    /// </summary>
+    [JsonProperty("name")] public string Name { get; set; }
+}
