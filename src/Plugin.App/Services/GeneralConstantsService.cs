@@ -1,4 +1,5 @@
 using Plugin.Sdk.Interfaces;
+using Resto.Front.Api;
 
 namespace Plugin.App.Services
 {
@@ -7,6 +8,11 @@ namespace Plugin.App.Services
         public const int PluginLicense = 61040018;
 
         public const string Version = "0.6.1";
+
+        /// <summary>
+        /// Папка конфигураций плагина в iikoFront.
+        /// </summary>
+        public static string PluginConfigPath => PluginContext.Integration.GetConfigsDirectoryPath();
 
         public int PluginLicenseModuleId => PluginLicense;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using Plugin.App.Constants;
 using Plugin.App.Interfaces;
 using Plugin.App.Models.Config;
 using Plugin.App.Models.GuestScreen;

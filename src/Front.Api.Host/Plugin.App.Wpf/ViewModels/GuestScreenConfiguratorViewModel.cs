@@ -465,25 +465,25 @@ namespace Plugin.App.Wpf.ViewModels
                         const context = JSON.parse(jsonContext);
 
                         // Установка приветствия
-                        if (context.greeting) {{
-                            document.getElementById('greeting').textContent = context.greeting;
+                        if (context.greetingText) {{
+                            document.getElementById('greeting').textContent = context.greetingText;
                         }}
 
                         // Установка маркетингового баннера
-                        if (context.marketingBannerImage) {{
-                            document.getElementById('marketingBanner').style.backgroundImage = `url('${{context.marketingBannerImage}}')`;
+                        if (context.greetingPromoImages?.[0]) {{
+                            document.getElementById('marketingBanner').style.backgroundImage = `url('${{context.greetingPromoImages?.[0]}}')`;
                         }}
 
                         // Установка логотипа компании
-                        if (context.companyLogoImage) {{
-                            document.getElementById('companyLogo').src = context.companyLogoImage;
+                        if (context.greetingLogoImage) {{
+                            document.getElementById('companyLogo').src = context.greetingLogoImage;
                         }}
 
                         const orderPanel = document.getElementById('orderPanel');
                         const tbody = document.getElementById('orderItemsBody');
 
                         // Если orderItems null или не массив — скрываем панель с анимацией
-                        if (!context.orderItems || !Array.isArray(context.orderItems) || context.orderItems.length === 0) {{
+                        if (!context.order?.orderItems || !Array.isArray(context.order?.orderItems) || context.order?.orderItems.length === 0) {{
                             // Запускаем анимацию скрытия
                             orderPanel.style.transition = 'transform 0.5s ease, opacity 0.3s ease';
                             orderPanel.style.transform = 'translateX(100%)';
@@ -509,7 +509,7 @@ namespace Plugin.App.Wpf.ViewModels
                         }}
 
                         // Если есть orderItems — проверяем, скрыта ли панель
-                        else if (context.orderItems && Array.isArray(context.orderItems)) {{
+                        else if (context.order?.orderItems && Array.isArray(context.order?.orderItems)) {{
                             const isHidden = orderPanel.style.transform === 'translateX(100%)';
 
                             if (isHidden || getComputedStyle(orderPanel).transform.includes('matrix')) {{
@@ -531,7 +531,7 @@ namespace Plugin.App.Wpf.ViewModels
                             let newOrderTotal = 0;
 
                             // Добавляем позиции с анимацией появления
-                            context.orderItems.forEach((item, index) => {{
+                            context.order?.orderItems.forEach((item, index) => {{
                                 const row = document.createElement('tr');
                                 row.className = 'order-item'; // Добавляем класс для анимации
 
@@ -558,9 +558,9 @@ namespace Plugin.App.Wpf.ViewModels
                             }});
 
                             // Расчет новых итоговых значений
-                            const discount = context.discountAmount || 0;
-                            const spentBonuses = context.spentBonuses || 0;
-                            const earnedBonuses = context.earnedBonuses || 0;
+                            const discount = context.order?.discountAmount || 0;
+                            const spentBonuses = context.order?.loyalty?.orderPointsSpent || 0;
+                            const earnedBonuses = context.order?.loyalty?.orderPointsEarned || 0;
                             const newFinalTotal = newOrderTotal - discount - spentBonuses;
 
                             // Анимация изменения итоговых значений
@@ -576,7 +576,7 @@ namespace Plugin.App.Wpf.ViewModels
 
                             // Обновляем статус заказа
                             const statusElement = document.querySelector('.order-status');
-                            statusElement.textContent = context.orderItems.length > 0
+                            statusElement.textContent = context.order?.orderItems.length > 0
                                 ? ""Ваш заказ сформирован""
                                 : ""Формируем Ваш заказ..."";
 

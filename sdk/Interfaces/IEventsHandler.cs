@@ -1,0 +1,8 @@
+namespace Plugin.Sdk.Interfaces;
+
+/// <summary>
+/// Обработчик событий iikoFront.
+/// </summary>
+public interface IEventsHandler
+{
+}
