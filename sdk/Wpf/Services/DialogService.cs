@@ -77,7 +77,7 @@ public sealed class DialogService : IDialogService
             if (attachingType == ProcessAttachingType.Single && _opened.TryGetValue(typeof(TViewModel), out var opened))
             {
                 var openedWindow = ((AppRouterScreen)opened.HostScreen).View;
-                openedWindow.Dispatcher.Invoke(() => openedWindow.Activate());
+                openedWindow.Dispatcher.BeginInvoke(new Action(() => openedWindow.Activate()));
                 return ((TViewModel)opened, null);
             }
 
@@ -88,7 +88,8 @@ public sealed class DialogService : IDialogService
                 try
                 {
                     // Команды и привязки окна выполняются в его диспетчере.
-                    RxApp.MainThreadScheduler = new DispatcherScheduler(window.Dispatcher);
+                    WindowScheduler.Current.Value = new DispatcherScheduler(window.Dispatcher);
+                    RxApp.MainThreadScheduler = WindowScheduler.Instance;
                     viewModel = _scope.Resolve<TViewModel>(new TypedParameter(typeof(IScreen), new AppRouterScreen(window)));
                     var view = _scope.Resolve<IViewFor<TViewModel>>();
                     view.ViewModel = viewModel;
@@ -160,5 +161,28 @@ public sealed class DialogService : IDialogService
         thread.IsBackground = true;
         thread.Start();
         return thread;
+    }
+
+    /// <summary>
+    /// RxApp.MainThreadScheduler для всех окон: диспетчер окна, в потоке которого началась работа
+    /// (значение переходит в его задачи и продолжения), вне окон — текущий поток.
+    /// </summary>
+    private sealed class WindowScheduler : IScheduler
+    {
+        public static readonly AsyncLocal<IScheduler> Current = new();
+        public static readonly WindowScheduler Instance = new();
+
+        private static IScheduler Target => Current.Value ?? CurrentThreadScheduler.Instance;
+
+        public DateTimeOffset Now => Target.Now;
+
+        public IDisposable Schedule<TState>(TState state, Func<IScheduler, TState, IDisposable> action) =>
+            Target.Schedule(state, action);
+
+        public IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action) =>
+            Target.Schedule(state, dueTime, action);
+
+        public IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action) =>
+            Target.Schedule(state, dueTime, action);
     }
 }
