@@ -58,6 +58,13 @@ public class ConfigurationTests
         PluginHost.WaitFor(() => raised.Contains(nameof(viewModel.HtmlTemplate)));
         Assert.Contains("context.greetingText", viewModel.HtmlTemplate);
         Assert.Contains("context.order?.loyalty?.orderPointsSpent", viewModel.HtmlTemplate);
+
+        // Итоги анимируются до суммы с копейками.
+        var script = viewModel.HtmlTemplate.Substring(viewModel.HtmlTemplate.IndexOf("function animateValue"));
+        var engine = new Jint.Engine().Execute("var t = 0; var window = { requestAnimationFrame: f => f(t += 1000) }; var element = {};")
+            .Execute(script.Substring(0, script.IndexOf("// Метод для установки контекста")))
+            .Execute("animateValue(element, 0, 12.5, 1000);");
+        Assert.Equal("12.50", engine.Evaluate("element.textContent").ToString());
     }
 
     private sealed class TestScreen : IScreen

@@ -450,7 +450,7 @@ namespace Plugin.App.Wpf.ViewModels
                     const step = (timestamp) => {{
                         if (!startTimestamp) startTimestamp = timestamp;
                         const progress = Math.min((timestamp - startTimestamp) / duration, 1);
-                        const value = Math.floor(progress * (end - start) + start);
+                        const value = progress * (end - start) + start;
                         element.textContent = value.toFixed(2);
                         if (progress < 1) {{
                             window.requestAnimationFrame(step);
