@@ -23,7 +23,7 @@ using Serilog;
 namespace Plugin.App.Wpf.ViewModels;
 public class GuestScreenViewModel : ReactiveObject, IRoutableViewModel
 {
-    private readonly RemoteConfigurationService<GuestScreenConfig> _RemoteConfigurationService;
+    private readonly RemoteConfigurationService<GuestScreenConfig> _configurationService;
     private readonly GeneralTerminalInfo _generalTerminal;
     private readonly IContextService _contextService;
     private readonly ILogger _logger;
@@ -42,16 +42,16 @@ public class GuestScreenViewModel : ReactiveObject, IRoutableViewModel
                             ILogger logger,
                             IScreen screen,
                             IContextService contextService,
-                            RemoteConfigurationService<GuestScreenConfig> RemoteConfigurationService)
+                            RemoteConfigurationService<GuestScreenConfig> configurationService)
     {
         HostScreen = screen;
-        _RemoteConfigurationService = RemoteConfigurationService;
+        _configurationService = configurationService;
         _generalTerminal = generalTerminal;
         _contextService = contextService;
         _logger = logger;
-        ScreenTemplate = _RemoteConfigurationService.Get().WebViewSettings.HtmlTemplate;
+        ScreenTemplate = _configurationService.Get().WebViewSettings.HtmlTemplate;
 
-        _RemoteConfigurationService.Changed.Subscribe((config) =>
+        _configurationService.Changed.Subscribe((config) =>
         {
             if (_webViewBridge == null)
                 return;
