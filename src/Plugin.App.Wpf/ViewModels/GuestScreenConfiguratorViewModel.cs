@@ -214,7 +214,7 @@ namespace Plugin.App.Wpf.ViewModels
         {
             var randomColor = GetRandomHexColor();
 
-            string template = $@"
+            return $@"
             <!DOCTYPE html>
             <html lang=""ru"">
             <head>
@@ -597,8 +597,6 @@ namespace Plugin.App.Wpf.ViewModels
             </script>
             </body>
             </html>";
-
-            return template;
         }
 
         private static string GetRandomHexColor()

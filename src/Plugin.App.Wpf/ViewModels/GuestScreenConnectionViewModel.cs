@@ -68,11 +68,10 @@ public class GuestScreenConnectionViewModel : ReactiveObject, IRoutableViewModel
         _logger = logger;
         QRCodeImage = null;
         QRCodeValue = QRLoadingMessage;
-        var setting = _configurationService.Get().AppSettings;
         _qrExpirationTime = Math.Max(_configurationService.Get().AppSettings.QRCodeExpirationTime, 5).Minutes();
         ValueExpires = TimeSpan.Zero;
         _payload = GeneratePayload(terminalServiceConfiguration, operationService, _qrExpirationTime);
-        // 1) Тикер без переполнения
+        // Тикер без переполнения
         Observable
             .Timer(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), RxApp.MainThreadScheduler)
             .Select(_ => Observable.FromAsync(() => RunQrCodeTickAsync()))
@@ -88,7 +87,7 @@ public class GuestScreenConnectionViewModel : ReactiveObject, IRoutableViewModel
         }).DisposeWith(_compositeDisposable);
     }
 
-    // Itération Timer
+    // Итерация таймера
     private async Task RunQrCodeTickAsync()
     {
         try

@@ -17,30 +17,30 @@ namespace Plugin.App.Wpf.Views
         public GuestScreenConfiguratorView()
         {
             InitializeComponent();
-            _ = this.WhenActivated(disposable =>
+            this.WhenActivated(disposable =>
             {
-                _ = this.Bind(ViewModel, vm => vm.AppSessionTimeout, v => v.AppSessionTimeout.Text).DisposeWith(disposable);
-                _ = this.Bind(ViewModel, x => x.PluginEnabled, x => x.PluginEnabled.IsChecked).DisposeWith(disposable);
-                _ = this.Bind(ViewModel, x => x.WebViewEnabled, x => x.WebViewEnabled.IsChecked).DisposeWith(disposable);
-                _ = this.Bind(ViewModel, x => x.AppEnabled, x => x.AppEnabled.IsChecked).DisposeWith(disposable);
-                _ = this.Bind(ViewModel, x => x.LoyaltyEnabled, x => x.LoyaltyEnabledCheckBox.IsChecked).DisposeWith(disposable);
-                _ = this.Bind(ViewModel, x => x.BonusSpendEnabled, x => x.BonusSpendEnabledCheckBox.IsChecked).DisposeWith(disposable);
-                _ = this.Bind(ViewModel, x => x.BonusEarnEnabled, x => x.BonusEarnEnabledCheckBox.IsChecked).DisposeWith(disposable);
-                _ = this.Bind(ViewModel, x => x.Subs, x => x.SubsTextBox.Text).DisposeWith(disposable);
+                this.Bind(ViewModel, vm => vm.AppSessionTimeout, v => v.AppSessionTimeout.Text).DisposeWith(disposable);
+                this.Bind(ViewModel, x => x.PluginEnabled, x => x.PluginEnabled.IsChecked).DisposeWith(disposable);
+                this.Bind(ViewModel, x => x.WebViewEnabled, x => x.WebViewEnabled.IsChecked).DisposeWith(disposable);
+                this.Bind(ViewModel, x => x.AppEnabled, x => x.AppEnabled.IsChecked).DisposeWith(disposable);
+                this.Bind(ViewModel, x => x.LoyaltyEnabled, x => x.LoyaltyEnabledCheckBox.IsChecked).DisposeWith(disposable);
+                this.Bind(ViewModel, x => x.BonusSpendEnabled, x => x.BonusSpendEnabledCheckBox.IsChecked).DisposeWith(disposable);
+                this.Bind(ViewModel, x => x.BonusEarnEnabled, x => x.BonusEarnEnabledCheckBox.IsChecked).DisposeWith(disposable);
+                this.Bind(ViewModel, x => x.Subs, x => x.SubsTextBox.Text).DisposeWith(disposable);
 
                 this.BindCommand(ViewModel, x => x.SaveConfigCommand, x => x.ContinueButton).DisposeWith(disposable);
-                _ = this.WhenAnyObservable(x => x.ViewModel.SaveConfigCommand.IsExecuting)
+                this.WhenAnyObservable(x => x.ViewModel.SaveConfigCommand.IsExecuting)
                     .BindTo(this, x => x.Visibility, null, new TrueToHiddenConverter())
                     .DisposeWith(disposable);
 
                 this.BindCommand(ViewModel, x => x.SaveDefaultCommand, x => x.SaveDefaultButton).DisposeWith(disposable);
-                _ = this.WhenAnyObservable(x => x.ViewModel.SaveDefaultCommand.IsExecuting)
+                this.WhenAnyObservable(x => x.ViewModel.SaveDefaultCommand.IsExecuting)
                     .BindTo(this, x => x.Visibility, null, new TrueToHiddenConverter())
                     .DisposeWith(disposable);
                 this.BindCommand(ViewModel, x => x.CloseCommand, x => x.CloseButton).DisposeWith(disposable);
 
                 this.BindCommand(ViewModel, vm => vm.RefreshHtmlCommand, v => v.RefreshHtmlButton).DisposeWith(disposable);
-                _ = this.WhenAnyObservable(x => x.ViewModel.RefreshHtmlCommand.IsExecuting)
+                this.WhenAnyObservable(x => x.ViewModel.RefreshHtmlCommand.IsExecuting)
                     .BindTo(this, x => x.Visibility, null, new TrueToHiddenConverter())
                     .DisposeWith(disposable);
             });

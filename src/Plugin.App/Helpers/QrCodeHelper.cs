@@ -16,10 +16,8 @@ public static class QrCodeHelper
         using var qrCodeData = qrGenerator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q);
         using var qrCode = new QRCode(qrCodeData);
         using var qrImage = qrCode.GetGraphic(20, Color.Black, GetLightColorOrDefault(), false);
-        
-        var bitmapImage = ConvertBitmapToBitmapImage(qrImage);
-            
-        return bitmapImage;
+
+        return ConvertBitmapToBitmapImage(qrImage);
     }
     
     private static System.Windows.Media.Imaging.BitmapImage ConvertBitmapToBitmapImage(Bitmap bitmap)

@@ -332,8 +332,7 @@ namespace Plugin.App.Services
         /// </summary>
         private decimal GetDiscountAmount(IOrder order)
         {
-            var discounts = order.AppliedDiscounts;
-            return discounts?.Sum(x => x.DiscountSum) ?? 0;
+            return order.AppliedDiscounts?.Sum(x => x.DiscountSum) ?? 0;
         }
 
         /// <summary>
@@ -379,9 +378,7 @@ namespace Plugin.App.Services
             if (clientId == default)
                 return null;
 
-            var client = _operationService.TryGetClientById(clientId);
-
-            return client;
+            return _operationService.TryGetClientById(clientId);
         }
 
 
@@ -390,8 +387,7 @@ namespace Plugin.App.Services
         /// </summary>
         private List<OrderItem> GetItemsFromOrder(IOrder order)
         {
-            var orderItems = order.Items;
-            return orderItems?.Where(item => !item.Deleted)
+            return order.Items?.Where(item => !item.Deleted)
                 .Select(item =>
                 {
                     try
@@ -464,7 +460,7 @@ namespace Plugin.App.Services
         /// </summary>
         private List<ModifierItem> GetModifiers(IReadOnlyList<IOrderModifierItem> modifiers)
         {
-            if (modifiers == null || modifiers?.Count < 1)
+            if (modifiers == null || modifiers.Count < 1)
                 return null;
 
             return modifiers.Where(x => !x.Deleted)

@@ -40,8 +40,6 @@ public class SyncLastCallExecutor
 
         _logger.Debug("[{Name}] Новый вызов: {Context}", _executorName, context);
 
-        var shouldStart = false;
-
         lock (_lock)
         {
             if (_isRunning)
@@ -53,12 +51,6 @@ public class SyncLastCallExecutor
             }
 
             _isRunning = true;
-            shouldStart = true;
-        }
-
-        if (!shouldStart)
-        {
-            return;
         }
 
         new Thread(() =>
